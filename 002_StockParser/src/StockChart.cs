@@ -333,23 +333,21 @@ namespace StockParser
                     // 获取矩形的左上角位置
                     int iRectX = m_iMargin + i * (m_iCurRectWidth + m_iCurSpaceWidth);
                     // Y values are measured upward from the bottom and flipped later by
-                    // ConvertRectCoordinate or Height-y. m_fCurMin is added back on top of the
-                    // scaled value, so candles sit m_fCurMin pixels higher than the scale alone
-                    // gives.
-                    int iRectY = (int)(Math.Max(dOpen, dClose) + m_fCurMin) + m_iBottomTextSpace;
+                    // ConvertRectCoordinate or Height-y.
+                    int iRectY = (int)(Math.Max(dOpen, dClose)) + m_iBottomTextSpace;
 
                     // 上下两线的中线的X轴坐标
                     int iMidX = (iRectX * 2 + m_iCurRectWidth) / 2;
 
                     // 矩形上边框的Y轴坐标
-                    int iCloseY = (int)(dHigh + m_fCurMin) + m_iBottomTextSpace;
-                    int iOpenY = (int)(dLow + m_fCurMin) + m_iBottomTextSpace;
+                    int iCloseY = (int)(dHigh) + m_iBottomTextSpace;
+                    int iOpenY = (int)(dLow) + m_iBottomTextSpace;
                     // Rectangle needs a non-negative height, so the body height is the absolute
                     // distance between open and close.
                     int iStockHeight = (int)Math.Abs(dOpen - dClose);   // 一定要为正
 
                     // 绘制的下边框的 Y轴坐标
-                    int iFloorY = (int)(Math.Min(dOpen, dClose) + m_fCurMin) + m_iBottomTextSpace;
+                    int iFloorY = (int)(Math.Min(dOpen, dClose)) + m_iBottomTextSpace;
 
                     // 创建矩形
                     Rectangle rectStock = new Rectangle(iRectX, iRectY, m_iCurRectWidth, iStockHeight);
