@@ -62,6 +62,17 @@ namespace StockParseTests
             return (m_chart.Width - 50 - 40) / slot;
         }
 
+        /// <summary>
+        /// Pixels a unit of price for the shown rows: the lowest low to the highest high fill the
+        /// chart's height less the text below and both margins.
+        /// </summary>
+        double Scale(out float min)
+        {
+            min = (float)Rows.AsEnumerable().Min(r => r.Field<double>("Low"));
+            float max = (float)Rows.AsEnumerable().Max(r => r.Field<double>("High"));
+            return (m_chart.Height - 50 - 40) / (max - min);
+        }
+
         void Press(Keys key)
         {
             object[] args = { new Message(), key };
@@ -111,9 +122,8 @@ namespace StockParseTests
             Assert.Equal(days.Skip(days.Length - Fit(27)), dt.AsEnumerable().Select(r => r.Field<DateTime>("StockTime")));
 
             Bitmap bmp = Paint();
-            float min = (float)dt.AsEnumerable().Min(r => r.Field<double>("Low"));
-            float max = (float)dt.AsEnumerable().Max(r => r.Field<double>("High"));
-            double scale = (m_chart.Height - 50 - 40) / (max - min);
+            float min;
+            double scale = Scale(out min);
             for (int i = 0; i < dt.Rows.Count; i++)
             {
                 DataRow row = dt.Rows[i];
@@ -126,6 +136,7 @@ namespace StockParseTests
                 }
             }
         }
+
         /// <summary>
         /// Job 2 and its clamp: Up and Down step the level within 0..8 and reload the newest rows
         /// that fit the new candle width.
@@ -256,9 +267,8 @@ namespace StockParseTests
             Assert.Equal(new Size(400, 300), m_chart.Size);
             Assert.False(Get<bool>("m_bDrawCross"));
             Assert.Equal(Fit(27), Rows.Rows.Count);
-            float min = (float)Rows.AsEnumerable().Min(r => r.Field<double>("Low"));
-            float max = (float)Rows.AsEnumerable().Max(r => r.Field<double>("High"));
-            Assert.Equal((300 - 50 - 40) / (max - min), Get<double>("m_dCurYScale"), 6);
+            float min;
+            Assert.Equal(Scale(out min), Get<double>("m_dCurYScale"), 6);
         }
     }
 
