@@ -135,6 +135,11 @@ namespace StockParseTests
                     Assert.True(Count(bmp, new Rectangle(x, y - 1, 1, 3), want) > 0, row["StockTime"] + " " + price);
                 }
             }
+
+            // Each paint releases the previous paint's buffer.
+            Bitmap buffer = Get<Bitmap>("m_bmpBuffer");
+            Paint();
+            Assert.Throws<ArgumentException>(() => buffer.Width);
         }
 
         /// <summary>

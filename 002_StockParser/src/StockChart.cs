@@ -305,7 +305,9 @@ namespace StockParser
 
         private void DrawStock(Graphics tg)
         {
-            // 先修正复制使用双缓冲技术
+            // 先修正复制使用双缓冲技术,释放上次的缓冲
+            if (m_bmpBuffer != null)
+                m_bmpBuffer.Dispose();
             m_bmpBuffer = new Bitmap(this.Width, this.Height);
             Graphics g = Graphics.FromImage(m_bmpBuffer);
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.Default;
@@ -499,6 +501,7 @@ namespace StockParser
                             g.FillRectangle(grayBrush, rect);
                             Font ft = new Font(this.Font, FontStyle.Bold);
                             g.DrawString(info.time.ToString("yyyy-MM-dd") + "," + "日一二三四五六".Substring((int)info.time.DayOfWeek, 1), ft, yellowBrush, iRectX + 2, iRectY + 5);
+                            ft.Dispose();
                             g.DrawString("开:" + info.open.ToString(), this.Font, whiteBrush, iRectX + 2, iRectY + 5 + 15);
                             g.DrawString("高:" + info.high.ToString(), this.Font, whiteBrush, iRectX + 2, iRectY + 5 + 15 * 2);
                             g.DrawString("低:" + info.low.ToString(), this.Font, whiteBrush, iRectX + 2, iRectY + 5 + 15 * 3);
@@ -514,6 +517,7 @@ namespace StockParser
             }
 
             // 将缓冲中的图画到主界面上
+            g.Dispose();
             tg.DrawImage(m_bmpBuffer, 0, 0);
         }
 
