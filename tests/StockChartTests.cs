@@ -224,6 +224,11 @@ namespace StockParseTests
         public void PagingStopsAtTheOldestAndNewestDay()
         {
             DateTime[] days = AllDays();
+            // Before the first paint no candle is laid out: Left and Right change nothing.
+            DataTable start = Rows;
+            m_chart.ProcessKeyDown(Keys.Left);
+            m_chart.ProcessKeyDown(Keys.Right);
+            Assert.Same(start, Rows);
             Paint();
             for (int i = 0; i < Rows.Rows.Count; i++)
                 Press(Keys.Right);

@@ -594,8 +594,7 @@ namespace StockParser
         /// <param name="bForceRedraw"></param>
         private void SetStockIndex(int iStockIndex, bool bForceRedraw = false)
         {
-            // The index is clamped to the list bounds. An empty list gives -1, which later list
-            // accesses will throw on.
+            // The index is clamped to the list bounds. Callers only call it with candles loaded.
             if (iStockIndex < 0) iStockIndex = 0;
             else if (iStockIndex > m_listStock.Count - 1) iStockIndex = m_listStock.Count - 1;
 
@@ -647,10 +646,12 @@ namespace StockParser
                 if (m_iCurScaleLevel < 0) m_iCurScaleLevel = 0;
                 this.ReDrawStock();
             }
+            else if (m_listStock.Count == 0)
+                return;     // 没有数据时不移动
             else if (key == Keys.Left)
             {
                 // At the left or right edge, the next page of data is loaded instead of moving the
-                // index. An empty m_listStock throws here.
+                // index.
                 if (m_iStockIndex == 0)      // 已经向左移动到顶点
                 {
                     DateTime minTime = m_listStock[0].time;
