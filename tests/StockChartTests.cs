@@ -279,6 +279,8 @@ namespace StockParseTests
             Assert.Equal(Fit(27), Rows.Rows.Count);
             float min;
             Assert.Equal(Scale(out min), Get<double>("m_dCurYScale"), 6);
+            // Narrower than the margins (a minimized window), it asks for no rows instead of failing.
+            m_chart.Width = 60;
         }
     }
 

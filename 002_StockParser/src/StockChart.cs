@@ -170,8 +170,9 @@ namespace StockParser
             rectPanel.Size = new Size(rectPanel.Size.Width - m_iRightTextSpace, rectPanel.Size.Height - m_iBottomTextSpace);
 
             // Number of candles that fit across the plot area after both margins. Example: width
-            // 600 at level 7 (slot 25+4=29 px) gives floor((600-40)/29) = 19 rows requested.
-            int iMaxItems = (int)Math.Floor((rectPanel.Width - m_iMargin * 2) * 1.0 / (m_iCurRectWidth + m_iCurSpaceWidth));
+            // 600 at level 7 (slot 25+4=29 px) gives floor((600-40)/29) = 19 rows requested. A chart
+            // narrower than its margins (a minimized window) asks for none.
+            int iMaxItems = Math.Max(0, (int)Math.Floor((rectPanel.Width - m_iMargin * 2) * 1.0 / (m_iCurRectWidth + m_iCurSpaceWidth)));
 
             String strSql = "select top " + iMaxItems + " * from stockdata where stockcode = 'f010' {condition}";
             bool bIsNewMode = true;
