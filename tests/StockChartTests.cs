@@ -150,10 +150,15 @@ namespace StockParseTests
         public void ZoomStepsTheLevelWithinItsRangeAndReloadsTheNewestRows()
         {
             DateTime[] days = AllDays();
+            Paint();
+            for (int i = 0; i < Rows.Rows.Count; i++)
+                Press(Keys.Right);
             Press(Keys.Up);
             Press(Keys.Up);
             Assert.Equal(8, Level);
             Assert.Equal(days.Skip(days.Length - Fit(42)), Rows.AsEnumerable().Select(r => r.Field<DateTime>("StockTime")));
+            // The newest candle stays selected in the fewer rows, so the crosshair can show it.
+            Assert.Equal(Rows.Rows.Count - 1, Index);
             for (int i = 0; i < 9; i++)
                 Press(Keys.Down);
             Assert.Equal(0, Level);

@@ -286,6 +286,10 @@ namespace StockParser
                         }
                     }
                 }
+
+                // 数据变少时保持当前索引在范围内
+                if (m_iStockIndex > dt.Rows.Count - 1)
+                    m_iStockIndex = dt.Rows.Count - 1;
             }
             else
                 dt = null;  // 没查询进来时将数据置为空
