@@ -10,7 +10,7 @@ using Xunit;
 namespace StockParseTests
 {
     /// <summary>
-    /// The jobs of ../shared/jobs.md, run through the real form, StockChart and DbHelperSQL on the
+    /// The chart's work, run through the real form, StockChart and DbHelperSQL on the
     /// stand-in database that the program's App.config names. Needs a display (Xvfb).
     /// </summary>
     public class StockChartTests : IDisposable
@@ -109,7 +109,7 @@ namespace StockParseTests
         }
 
         /// <summary>
-        /// Job 1: the form docks the chart, which loads the newest rows oldest-first and draws each
+        /// The form docks the chart, which loads the newest rows oldest-first and draws each
         /// candle at the grid height of its prices, red when rising or flat, blue when falling.
         /// </summary>
         [Fact]
@@ -143,7 +143,7 @@ namespace StockParseTests
         }
 
         /// <summary>
-        /// Job 2 and its clamp: Up and Down step the level within 0..8 and reload the newest rows
+        /// Up and Down step the level within 0..8 and reload the newest rows
         /// that fit the new candle width.
         /// </summary>
         [Fact]
@@ -166,7 +166,7 @@ namespace StockParseTests
         }
 
         /// <summary>
-        /// Job 2: with the crosshair shown, the zoomed window is centred on the selected day.
+        /// With the crosshair shown, the zoomed window is centred on the selected day.
         /// </summary>
         [Fact]
         public void ZoomWithTheCrosshairKeepsTheSelectedDay()
@@ -183,7 +183,7 @@ namespace StockParseTests
         }
 
         /// <summary>
-        /// Job 3: a click shows the date box of the crosshair under the selected candle.
+        /// A click shows the date box of the crosshair under the selected candle.
         /// </summary>
         [Fact]
         public void ClickShowsTheCrosshairDateBox()
@@ -195,7 +195,7 @@ namespace StockParseTests
         }
 
         /// <summary>
-        /// Job 4: the pointer selects the candle under it; Left and Right move the selection, and
+        /// The pointer selects the candle under it; Left and Right move the selection, and
         /// at the first or last candle page the window one trading day earlier or later.
         /// </summary>
         [Fact]
@@ -252,7 +252,7 @@ namespace StockParseTests
         }
 
         /// <summary>
-        /// Job 5: after the pointer rests in a candle body for 5 timer ticks, the grey detail box
+        /// After the pointer rests in a candle body for 5 timer ticks, the grey detail box
         /// shows beside it.
         /// </summary>
         [Fact]
@@ -271,7 +271,7 @@ namespace StockParseTests
         }
 
         /// <summary>
-        /// Job 6: a resize reloads the rows that fit, rescales prices to the new height and hides
+        /// A resize reloads the rows that fit, rescales prices to the new height and hides
         /// the crosshair.
         /// </summary>
         [Fact]
@@ -290,7 +290,7 @@ namespace StockParseTests
     }
 
     /// <summary>
-    /// Job 7: DbHelperSQL on the database that the program's config names.
+    /// DbHelperSQL on the database that the program's config names.
     /// </summary>
     public class DbHelperSQLTests
     {
