@@ -346,9 +346,9 @@ namespace StockParser
                     // 上下两线的中线的X轴坐标
                     int iMidX = (iRectX * 2 + m_iCurRectWidth) / 2;
 
-                    // 矩形上边框的Y轴坐标
-                    int iCloseY = (int)(dHigh) + m_iBottomTextSpace;
-                    int iOpenY = (int)(dLow) + m_iBottomTextSpace;
+                    // 最高价和最低价的Y轴坐标
+                    int iHighY = (int)(dHigh) + m_iBottomTextSpace;
+                    int iLowY = (int)(dLow) + m_iBottomTextSpace;
                     // Rectangle needs a non-negative height, so the body height is the absolute
                     // distance between open and close.
                     int iStockHeight = (int)Math.Abs(dOpen - dClose);   // 一定要为正
@@ -374,10 +374,10 @@ namespace StockParser
                     g.DrawRectangle(currentPen, rectStock);
 
                     // 绘制k线上下线
-                    if (iCloseY != iRectY)
-                        g.DrawLine(currentPen, iMidX, this.Height - iCloseY, iMidX, this.Height - iRectY);
-                    if (iOpenY != iFloorY)
-                        g.DrawLine(currentPen, iMidX, this.Height - iOpenY, iMidX, this.Height - iFloorY);
+                    if (iHighY != iRectY)
+                        g.DrawLine(currentPen, iMidX, this.Height - iHighY, iMidX, this.Height - iRectY);
+                    if (iLowY != iFloorY)
+                        g.DrawLine(currentPen, iMidX, this.Height - iLowY, iMidX, this.Height - iFloorY);
 
                     // 保存股票信息
                     StockInfo info = new StockInfo();
@@ -388,9 +388,9 @@ namespace StockParser
                     info.time = DateTime.Parse(dt.Rows[i]["StockTime"].ToString());
                     info.drawRect = rectStock;
                     info.drawMid = iMidX;
-                    info.drawCloseY = iCloseY;
+                    info.drawCloseY = iHighY;
                     if (dOpen > dClose)
-                        info.drawCloseY = iOpenY;
+                        info.drawCloseY = iLowY;
                     m_listStock.Add(info);
                     #endregion 结束绘制K线图
                 }
@@ -439,17 +439,17 @@ namespace StockParser
                 }
 
                 // 绘制横坐标条数
-                int iMaxGird = (int)Math.Ceiling(rectPanel.Height * 1.0 / m_iMaxGridHeight);
-                int iMinGird = (int)Math.Floor(rectPanel.Height * 1.0 / m_iMinGridHeight);
-                int iGirds = iMaxGird;
-                if (iMinGird - iMaxGird > 1)
+                int iMaxGrid = (int)Math.Ceiling(rectPanel.Height * 1.0 / m_iMaxGridHeight);
+                int iMinGrid = (int)Math.Floor(rectPanel.Height * 1.0 / m_iMinGridHeight);
+                int iGrids = iMaxGrid;
+                if (iMinGrid - iMaxGrid > 1)
                 {
-                    iGirds = (int)Math.Round((iMinGird + iMaxGird) * 1.0 / 2);
+                    iGrids = (int)Math.Round((iMinGrid + iMaxGrid) * 1.0 / 2);
                 }
 
                 // 计算横坐标间隔
-                int iSpace = (int)Math.Round(rectPanel.Height * 1.0 / iGirds);
-                for (int i = 1; i < iGirds; i++)
+                int iSpace = (int)Math.Round(rectPanel.Height * 1.0 / iGrids);
+                for (int i = 1; i < iGrids; i++)
                 {
                     int iFinalY = rectPanel.Height - iSpace * i;
                     g.DrawLine(redDotPen, 0, iFinalY, rectPanel.Width, iFinalY);
@@ -530,13 +530,13 @@ namespace StockParser
         /// 自定义坐标转换
         /// </summary>
         /// <param name="height">画布的总高度</param>
-        /// <param name="rectOrign">原来的矩形</param>
+        /// <param name="rectOrigin">原来的矩形</param>
         /// <returns>转换后的矩形</returns>
-        private Rectangle ConvertRectCoordinate(int height, Rectangle rectOrign)
+        private Rectangle ConvertRectCoordinate(int height, Rectangle rectOrigin)
         {
             // Only Y is mirrored. The top edge becomes height minus the bottom-up Y, so a
             // rectangle whose Y is the upper edge lands correctly in screen space.
-            Rectangle rectTemp = new Rectangle(rectOrign.Location, rectOrign.Size);
+            Rectangle rectTemp = new Rectangle(rectOrigin.Location, rectOrigin.Size);
             rectTemp.Y = height - rectTemp.Location.Y;
             return rectTemp;
         }
