@@ -324,8 +324,7 @@ namespace StockParser
                 // candle. Hit tests and the crosshair index into it, so it must match dt row for
                 // row.
                 m_listStock.Clear();
-                // Length/Rank is the row count of the 9x2 table, so this is 9.
-                int iLevelMax = m_arrDrawInfo.Length / m_arrDrawInfo.Rank;
+                int iLevelMax = m_arrDrawInfo.GetLength(0);
 
                 // 以图像左下角的坐标为原点进行绘制
                 for (int i = 0; i < dt.Rows.Count; i++)
@@ -502,7 +501,7 @@ namespace StockParser
                         {
                             int iRectX = ptPos.X + 10;
                             int iRectY = ptPos.Y + 10;
-                            Rectangle rect = new Rectangle(ptPos.X + 10, ptPos.Y + 10, 90, 80);
+                            Rectangle rect = new Rectangle(iRectX, iRectY, 90, 80);
                             g.FillRectangle(grayBrush, rect);
                             Font ft = new Font(this.Font, FontStyle.Bold);
                             g.DrawString(info.time.ToString("yyyy-MM-dd") + "," + "日一二三四五六".Substring((int)info.time.DayOfWeek, 1), ft, yellowBrush, iRectX + 2, iRectY + 5);
@@ -536,9 +535,8 @@ namespace StockParser
         {
             // Only Y is mirrored. The top edge becomes height minus the bottom-up Y, so a
             // rectangle whose Y is the upper edge lands correctly in screen space.
-            Rectangle rectTemp = new Rectangle(rectOrigin.Location, rectOrigin.Size);
-            rectTemp.Y = height - rectTemp.Location.Y;
-            return rectTemp;
+            rectOrigin.Y = height - rectOrigin.Y;
+            return rectOrigin;
         }
         #endregion 结束方法系列
 
@@ -628,7 +626,7 @@ namespace StockParser
         public void ProcessKeyDown(Keys key)
         {
             // 计算出最大等级
-            int iLevelMax = m_arrDrawInfo.Length / m_arrDrawInfo.Rank;
+            int iLevelMax = m_arrDrawInfo.GetLength(0);
 
             if (key == Keys.Up)
             {
